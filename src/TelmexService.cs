@@ -41,7 +41,7 @@ namespace Telmex
           var response = request.Post(parameters);
           response.Close();
 
-          return request.CookieContainer.Count < 1;
+          return request.CookieContainer.Count > 0;
         }
 
         public bool IsLoggedIn
@@ -67,7 +67,7 @@ namespace Telmex
             if (participants < 2)
                 throw new ArgumentOutOfRangeException("participants");
 
-            if (string.IsNullOrWhiteSpace("description"))
+            if (string.IsNullOrWhiteSpace(description))
                 throw new ArgumentException("description");
 
             if (!IsLoggedIn)

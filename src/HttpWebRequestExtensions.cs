@@ -24,7 +24,7 @@ namespace Telmex
       var data = encoding.GetBytes(buffer.ToString());
       request.ContentLength = data.Length;
 
-      var stream = request.GetRequestStream();
+      using var stream = request.GetRequestStream();
       stream.Write(data, 0, data.Length);
 
       stream.Close();

@@ -61,7 +61,7 @@ namespace Telmex
     {
       var section = ConfigurationManager.GetSection("telmex") as TelmexConfigurationSection;
 
-      return !(String.IsNullOrWhiteSpace(section.ApiUsername)
+      return section != null && !(String.IsNullOrWhiteSpace(section.ApiUsername)
         || String.IsNullOrWhiteSpace(section.ApiSecret)
         || String.IsNullOrWhiteSpace(section.DefaultResponsibleId)
         || String.IsNullOrWhiteSpace(section.DefaultResponsibleEmail));

@@ -18,7 +18,7 @@ namespace Telmex
         public bool Login(){
             var clientSection = ConfigurationManager.GetSection("telmex") as TelmexConfigurationSection;
 
-            return Login(clientSection.ApiUsername, clientSection.ApiSecret);
+            return clientSection != null && Login(clientSection.ApiUsername, clientSection.ApiSecret);
         }
 
         public bool Login(string username, string secret)
@@ -92,6 +92,9 @@ namespace Telmex
             var response = request.Post(parameters);
             var data = response.ReadString();
 
+            if (!data.Contains("clave_temp"))
+                throw new InvalidOperationException("No validation key received.");
+
             var token = data.Substring(data.IndexOf("clave_temp") + 21, 6);
 
             var request2 = WebRequest.Create(ApiBaseUrl + ApiCreateRoomUrl) as HttpWebRequest;
@@ -105,6 +108,9 @@ namespace Telmex
 
             var response2 = request2.Post(parameters);
             var data2 = response2.ReadString();
+
+            if (!data2.Contains("El numero de sala correspondiente es:"))
+                throw new InvalidOperationException("Conference not created.");
 
             var newConference = new Conference();
             newConference.Room = data2.Substring(data2.IndexOf("El numero de sala correspondiente es:") + 37, 3);

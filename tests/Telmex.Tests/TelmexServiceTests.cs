@@ -1,8 +1,10 @@
 using System;
 using System.Configuration;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Loader;
 using System.Threading;
 using Xunit;
 
@@ -42,6 +44,22 @@ namespace Telmex
         public void LibraryIsConfiguredFromAppConfig()
         {
             Assert.True(TelmexConfigurationSection.IsConfigured());
+
+            // A program with no telmex section: a fresh copy of the library and of its config reader, given such a file.
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "<configuration />");
+            var context = new AssemblyLoadContext(null, true);
+            context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "System.Configuration.ConfigurationManager.dll"));
+            var library = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Telmex.dll"));
+            var configFile = AppDomain.CurrentDomain.GetData("APP_CONFIG_FILE");
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", file);
+            try
+            {
+                Assert.False((bool)library.GetType("Telmex.TelmexConfigurationSection").GetMethod("IsConfigured").Invoke(null, null));
+                dynamic service = Activator.CreateInstance(library.GetType("Telmex.TelmexService"));
+                Assert.False(service.Login());
+            }
+            finally { AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", configFile); File.Delete(file); }
         }
 
         [Fact]
@@ -79,6 +97,8 @@ namespace Telmex
             Assert.Equal(TimeSpan.FromHours(1), conference.Duration);
             Assert.Equal(("Weekly sync", Start, 4), (conference.Name, conference.StartsOn, conference.Participants));
             Assert.NotEqual(conference.Room, service.CreateConference(Start, 30, 2, "Standup", "42", "tester@example.com").Room);
+            Assert.Throws<InvalidOperationException>(() => service.CreateConference(Start, 30, 2, "Standup", "", "tester@example.com"));
+            Assert.Throws<InvalidOperationException>(() => service.CreateConference(Start, 30, 2, "Standup", "42", ""));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Telmex
       var buffer = new StringBuilder();
 
       foreach (var item in parameters)
-        buffer = buffer.Append(Uri.EscapeDataString(item.Key ?? string.Empty) + "=" + Uri.EscapeDataString(item.Value ?? string.Empty) + "&");
+        buffer.Append(Uri.EscapeDataString(item.Key ?? string.Empty) + "=" + Uri.EscapeDataString(item.Value ?? string.Empty) + "&");
 
       buffer.Remove(buffer.Length -1, 1); 
 

@@ -28,7 +28,6 @@ namespace Telmex
       stream.Write(data, 0, data.Length);
 
       stream.Close();
-      stream.Dispose();
 
       return request.GetResponse() as HttpWebResponse;
     }
